@@ -1,0 +1,10 @@
+namespace Belveza.Azure.Graph
+{
+    public enum ExtendedPropertyType
+    {
+        /// <summary>
+        /// String
+        /// </summary>
+        String = 0
+    }
+}

@@ -34,7 +34,7 @@ namespace Belveza.Azure.Graph
     }
 
     /// <summary>
-    /// Conflict behavior
+    /// Conflict behavior: fail, rename or replace
     /// </summary>
     public enum ConflictBehavior { Fail, Rename, Replace };
 
@@ -59,46 +59,56 @@ namespace Belveza.Azure.Graph
         /// <summary>
         /// Its the default
         /// </summary>
+        /// <remarks>Nur nachrichten metadata liefern</remarks>
         Default = 0,
         /// <summary>
         /// Save save the message as .msg file
         /// </summary>
+        /// <remarks>Emails als EML exportieren</remarks>
         Export = 1,
         /// <summary>
         /// Save message body only (.htm)
         /// </summary>
+        /// <remarks>Nachrichteninhalt ausgeben</remarks>
         MessageContent = 2,
         /// <summary>
         /// Save message metadata as json
         /// </summary>
+        /// <remarks>Nachrichteninhalt als Json ausgeben</remarks>
         Json = 4,
         /// <summary>
         /// Save message metadata as XML
         /// </summary>
+        /// <remarks>Nachrichteninhalt als Xml ausgeben</remarks>
         Xml = 8,
 
         /// <summary>
         /// Export attachment content
         /// </summary>
+        /// <remarks>Anhänge extrahieren</remarks>
         Attachments = 16,
         /// <summary>
         /// ReExportes an MSG file, so that its assigned to the item, that was exported first.
         /// </summary>
+        /// <remarks>Die json/xml/export Dateien werden wiederholt geschrieben, selbst wenn diese bereits existieren.</remarks>
         ReExport = 32,
 
         /// <summary>
         /// Purges items to deleted objects.
         /// </summary>
+        /// <remarks>Die Nachricht wird nach der verarbeitung aus dem mailordner entfernt. (Dazu die Message Bearbeiten rechte erforderlich)</remarks>
         Purge = 64,
 
         /// <summary>
         /// If a mapping tag was specified, this switch causes the processor to use the tag value as file name. This is only an option, if the processor is restricted to process single messages
         /// </summary>
+        /// <remarks>Die Mail Tags Value Eigenschaft wird als zweitname fuer exportierte mails verwendet</remarks>
         TagValueAsFileName = 128,
 
         /// <summary>
         /// Export inline attachments under the same file name, the message gets ( only aktive if attachments switch is set)
         /// </summary>
+        /// <remarks>Die Attachments auch dann schreiben, wenn diese inline verwendet werden.</remarks>
         InlineAttachments = 256,
 
         /// <summary>
@@ -113,7 +123,8 @@ namespace Belveza.Azure.Graph
     }
 
     /// <summary>
-    /// Well known mail folders
+    /// Well known mail folders; Graph names each by its member name in lower case, for example
+    /// deleteditems or msgfolderroot.
     /// </summary>
     public enum WellKnownMailFolders
     {
@@ -201,15 +212,15 @@ namespace Belveza.Azure.Graph
     public enum GraphPermissionType
     {
         /// <summary>
-        /// Delegated: When a client app uses the delegated permission type, it must make API calls on behalf of a signed-in user.
+        /// Delegated (scope): When a client app uses the delegated permission type, it must make API calls on behalf of a signed-in user.
         /// </summary>
         Delegated,
         /// <summary>
-        /// Application: When a client app uses the application permission type, it can make API calls without a signed-in user.
+        /// Application (role): When a client app uses the application permission type, it can make API calls without a signed-in user.
         /// </summary>
         Application,
         /// <summary>
-        /// Resource specific: When a client app uses the resource specific permission, it can make API calls with either applicaiton or delegated context.
+        /// Resource specific (application policy): When a client app uses the resource specific permission, it can make API calls with either applicaiton or delegated context.
         /// </summary>
         ResourceSpecific,
     }

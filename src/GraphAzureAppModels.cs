@@ -15,15 +15,6 @@ public class GraphAzureAppRight
 	}
 }
 
-public enum GraphAzureRedirectUriType
-{
-	Web,
-	SPA,
-	Android,
-	IOS,
-	Desktop
-}
-
 public class GraphAzureRedirectUri
 {
 	public GraphAzureRedirectUriType Type { get; set; }

@@ -89,6 +89,8 @@ namespace Belveza.Azure.Graph
             return result;
         }
 
+        //https://learn.microsoft.com/en-us/graph/api/message-list?view=graph-rest-1.0&tabs=cs#filtering-and-search-preview-option
+
         /// <summary>
         /// Formats a date accoring to Graph API
         /// </summary>

@@ -1,9 +1,0 @@
-#pragma warning disable CS1591
-
-namespace Belveza.Azure.Graph
-{
-    public interface IGraphMailProcessorHandler
-    {
-        void HandleItem(GraphMailItem mi);
-    }
-}

@@ -5,7 +5,9 @@
  * resolves the folder, builds a server-side filter from the handle flags and age limits, pages
  * through matching messages and recurses into subfolders down to the folder's EndLevel.
  * ProcessMailMessage offers each message to the optional handler, writes JSON, XML, attachment and
- * .eml files or fills an in-memory stream, then sets the tag property last.
+ * .eml files or fills an in-memory stream, then sets the tag property and, in purge mode, moves
+ * the message to the user's deleted items. ProcessUser and ProcessFolder run the same walk for one
+ * user or one folder with the helpers of the GraphHelperRegistry.
  */
 using Belveza.Azure.Common;
 using Microsoft.Graph.Models;
@@ -79,20 +81,9 @@ namespace Belveza.Azure.Graph
         /// </summary>
         public async Task<int> Process()
         {
-            // Settings without a ProfileName are never used: they add no profile here, and the
-            // name comparison in the user lookup never equals zero for a null name against a real
-            // one.
-            List<String> allConfigNames = m_settingList.Where(i => !String.IsNullOrEmpty(i.ProfileName)).Select(i => i.ProfileName).Distinct().ToList();
+            List<String> allConfigNames = GetProfileNames();
             AzureADAppConfig[] allConfigs = AzureADAppConfig.FromDirectory();
             int totalCount = 0;
-
-            if (!String.IsNullOrEmpty(m_defaultAppName))
-            {
-                if(!allConfigNames.Contains(m_defaultAppName, StringComparer.CurrentCultureIgnoreCase))
-                {
-                    allConfigNames.Add(m_defaultAppName);
-                }
-            }
 
             foreach (String configName in allConfigNames)
             {
@@ -123,38 +114,7 @@ namespace Belveza.Azure.Graph
 
                     if (targetSettings != null)
                     {
-                        Console.WriteLine("Found settings for user " + user.Mail + " ...");
-
-                        List<GraphMailFolder> folders = targetSettings.Folders.ToList();
-                        // An entry without folders still processes the inbox, and only the inbox,
-                        // because EndLevel 0 stops recursion at the start level.
-                        if (folders.Count == 0) folders.Add(new GraphMailFolder() { Name = "inbox", EndLevel = 0, });
-
-                        foreach (GraphMailFolder folder in folders)
-                        {
-                            // The filled value is written into the settings' own folder object, so
-                            // later Process calls on the same settings find it already set.
-                            // Example: Name "MsgFolderRoot" gets 1, so the root and its direct
-                            // children are scanned; any other name gets 0.
-                            if (folder.EndLevel == null)
-                            {
-                                WellKnownMailFolders? wkf = folder.GetWellKnownFolder();
-
-                                if (WellKnownMailFolders.MsgFolderRoot.Equals(wkf))
-                                {
-                                    folder.EndLevel = GraphMailFolder.DEFAULT_END_LEVEL_ROOT_FOLDER;
-                                }
-                                else
-                                {
-                                    folder.EndLevel = GraphMailFolder.DEFAULT_END_LEVEL_REGULAR_FOLDER;
-                                }
-                            }
-
-                            // Folders run one after another, and the boolean result is ignored, so
-                            // a failed folder does not stop the next.
-                            await ProcessMailFolder(graphHelper, user.Id, targetSettings, folder);
-                        }
-
+                        await ProcessUserFolders(graphHelper, user, targetSettings);
                         totalCount++;
                     }
                     else
@@ -168,9 +128,68 @@ namespace Belveza.Azure.Graph
         }
 
         /// <summary>
+        /// The profiles to run: the settings' ProfileNames and the default app name.
+        /// </summary>
+        private List<String> GetProfileNames()
+        {
+            // Settings without a ProfileName are never used: they add no profile here, and the
+            // name comparison in the user lookup never equals zero for a null name against a real
+            // one.
+            List<String> allConfigNames = m_settingList.Where(i => !String.IsNullOrEmpty(i.ProfileName)).Select(i => i.ProfileName).Distinct().ToList();
+
+            if (!String.IsNullOrEmpty(m_defaultAppName))
+            {
+                if(!allConfigNames.Contains(m_defaultAppName, StringComparer.CurrentCultureIgnoreCase))
+                {
+                    allConfigNames.Add(m_defaultAppName);
+                }
+            }
+
+            return allConfigNames;
+        }
+
+        /// <summary>
+        /// Walks the folders of the settings entry found for one user.
+        /// </summary>
+        private async Task ProcessUserFolders(GraphHelper graphHelper, User user, GraphMailProcessorSettings targetSettings)
+        {
+            Console.WriteLine("Found settings for user " + user.Mail + " ...");
+
+            List<GraphMailFolder> folders = targetSettings.Folders.ToList();
+            // An entry without folders still processes the inbox, and only the inbox,
+            // because EndLevel 0 stops recursion at the start level.
+            if (folders.Count == 0) folders.Add(new GraphMailFolder() { Name = "inbox", EndLevel = 0, });
+
+            foreach (GraphMailFolder folder in folders)
+            {
+                // The filled value is written into the settings' own folder object, so
+                // later Process calls on the same settings find it already set.
+                // Example: Name "MsgFolderRoot" gets 1, so the root and its direct
+                // children are scanned; any other name gets 0.
+                if (folder.EndLevel == null)
+                {
+                    WellKnownMailFolders? wkf = folder.GetWellKnownFolder();
+
+                    if (WellKnownMailFolders.MsgFolderRoot.Equals(wkf))
+                    {
+                        folder.EndLevel = GraphMailFolder.DEFAULT_END_LEVEL_ROOT_FOLDER;
+                    }
+                    else
+                    {
+                        folder.EndLevel = GraphMailFolder.DEFAULT_END_LEVEL_REGULAR_FOLDER;
+                    }
+                }
+
+                // Folders run one after another, and the boolean result is ignored, so
+                // a failed folder does not stop the next.
+                await ProcessMailFolder(graphHelper, user.Id, targetSettings, folder);
+            }
+        }
+
+        /// <summary>
         /// Handles one message: it serializes the message, offers it to the handler and reads the
         /// tag property, then exports and tags it according to flags that ProcessMailFolder
-        /// computes once per folder.
+        /// computes once per folder, and in purge mode moves it to deleted items.
         /// </summary>
         protected virtual async Task ProcessMailMessage(GraphHelper graphHelper, Message msg, GraphMailProcessorSettings psettings, String userId, Boolean tagValueAsFileName, Boolean hasExportDir, Boolean attachmentExport, Boolean xmlExport, Boolean jsonExport, Boolean contentExport, LegacyExtendedProperty lep, Boolean inlineAttachments)
         {
@@ -320,6 +339,13 @@ namespace Belveza.Azure.Graph
                     await graphHelper.SetExtendedProperty(msg, prop, userId);
                 }
             }
+
+            // In purge mode the processed message is moved to the user's deleted items.
+            if (psettings.HandleFlags != null && ((MailHandleEnum)psettings.HandleFlags).HasFlag(MailHandleEnum.Purge))
+            {
+                Console.WriteLine("\tPurging message to deleted items ...");
+                await msgRequest.Move.PostAsync(new Microsoft.Graph.Users.Item.Messages.Item.Move.MovePostRequestBody() { DestinationId = "deleteditems" });
+            }
         }
 
         /// <summary>
@@ -367,14 +393,7 @@ namespace Belveza.Azure.Graph
             // at the current time.
             if (psettings.MinAge != null)
             {
-                DateTime currentDate = DateTime.Now;
-
-                if (psettings.MinAgeUnit == AgeUnit.Minutes) currentDate = currentDate.AddMinutes((double)(psettings.MinAge.Value) * -1);
-                else if (psettings.MinAgeUnit == AgeUnit.Hours) currentDate = currentDate.AddHours((double)(psettings.MinAge.Value) * -1);
-                else if (psettings.MinAgeUnit == AgeUnit.Days) currentDate = currentDate.AddDays((double)(psettings.MinAge.Value) * -1);
-                else if (psettings.MinAgeUnit == AgeUnit.Seconds) currentDate = currentDate.AddSeconds((double)(psettings.MinAge.Value) * -1);
-
-                String dvalString = StringUtils.DateToGraph(currentDate);
+                String dvalString = StringUtils.DateToGraph(psettings.GetMinAgeDate());
 
                 messageFilter.Add("receivedDateTime le " + dvalString);
             }
@@ -383,14 +402,7 @@ namespace Belveza.Azure.Graph
             // mail between one and seven days old.
             if (psettings.MaxAge != null)
             {
-                DateTime currentDate = DateTime.Now;
-
-                if (psettings.MaxAgeUnit == AgeUnit.Minutes) currentDate = currentDate.AddMinutes((double)(psettings.MaxAge.Value) * -1);
-                else if (psettings.MaxAgeUnit == AgeUnit.Hours) currentDate = currentDate.AddHours((double)(psettings.MaxAge.Value) * -1);
-                else if (psettings.MaxAgeUnit == AgeUnit.Days) currentDate = currentDate.AddDays((double)(psettings.MaxAge.Value) * -1);
-                else if (psettings.MaxAgeUnit == AgeUnit.Seconds) currentDate = currentDate.AddSeconds((double)(psettings.MaxAge.Value) * -1);
-
-                String dvalString = StringUtils.DateToGraph(currentDate);
+                String dvalString = StringUtils.DateToGraph(psettings.GetMaxAgeDate());
 
                 messageFilter.Add("receivedDateTime ge " + dvalString);
             }
@@ -405,9 +417,9 @@ namespace Belveza.Azure.Graph
             try
             {
                 // The name is a '/'-separated path. The first part is looked up directly under the
-                // user's mail folders, and each later part as a child key of the folder found
-                // before it; for example, inbox/Invoices resolves inbox, then Invoices beneath it.
-                // These calls block on .Result.
+                // user's mail folders, and each later part among the child folders of the folder
+                // found before it, by display name ignoring case; for example, inbox/Invoices
+                // resolves inbox, then Invoices beneath it. These calls block on .Result.
                 if (startFolder != null && parentFolder == null) {
                     String[] parts = startFolder.Name.Split('/');
 
@@ -418,7 +430,8 @@ namespace Belveza.Azure.Graph
                         {
                             String parentId = parentFolder.Id;
                             List<MailFolder> allFolders = graphHelper.GetMailFolders(userId, parentFolder).Result;
-                            parentFolder = graphHelper.GetClient().Users[userId].MailFolders[parentFolder.Id].ChildFolders[parts[i]].GetAsync().Result;
+                            parentFolder = allFolders.FirstOrDefault(f => String.Compare(f.DisplayName, parts[i], true) == 0);
+                            if (parentFolder == null) break;
                         }
                     }
                 }
@@ -498,12 +511,64 @@ namespace Belveza.Azure.Graph
             return true;
         }
 
+        /// <summary>
+        /// Runs one user through every profile that Process walks, with the helpers of the
+        /// GraphHelperRegistry.
+        /// </summary>
         public void ProcessUser(String userId)
         {
+            foreach (String configName in GetProfileNames())
+            {
+                GraphHelper graphHelper;
+                User user;
+
+                // A profile without an app configuration, or whose tenant does not know the user,
+                // is reported and skipped.
+                try
+                {
+                    graphHelper = GraphHelperRegistry.GetInstance().Query(configName);
+                    user = graphHelper.GetClient().Users[userId].GetAsync().Result;
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine(ex.Message);
+                    continue;
+                }
+
+                GraphMailProcessorSettings? targetSettings = m_settingList.FirstOrDefault(i => i.IsEmailMatch(user.Mail) && String.Compare(i.ProfileName, configName, true) == 0);
+
+                if (targetSettings != null) ProcessUserFolders(graphHelper, user, targetSettings).Wait();
+                else Console.WriteLine("No configuration found for user " + user.Mail);
+            }
         }
 
+        /// <summary>
+        /// Processes the messages of one folder, without its sub-folders, with the first settings
+        /// entry that matches the user's mail.
+        /// </summary>
         public void ProcessFolder(User user, MailFolder folder)
-        { 
+        {
+            GraphMailProcessorSettings? targetSettings = m_settingList.FirstOrDefault(i => i.IsEmailMatch(user.Mail));
+            GraphHelper graphHelper;
+
+            if (targetSettings == null)
+            {
+                Console.WriteLine("No configuration found for user " + user.Mail);
+                return;
+            }
+
+            try
+            {
+                graphHelper = GraphHelperRegistry.GetInstance().Query(targetSettings.ProfileName);
+            }
+            catch (ArgumentException ex)
+            {
+                Console.WriteLine(ex.Message);
+                return;
+            }
+
+            GraphMailFolder startFolder = new GraphMailFolder() { Name = folder.DisplayName, EndLevel = GraphMailFolder.DEFAULT_END_LEVEL_REGULAR_FOLDER };
+            ProcessMailFolder(graphHelper, user.Id, targetSettings, startFolder, 0, folder).Wait();
         }
     }
 }

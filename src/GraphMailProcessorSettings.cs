@@ -12,14 +12,34 @@ namespace Belveza.Azure.Graph
 {
     public class GraphMailProcessorSettings
     {
+        /// <summary>
+        /// The current time less MinAge in MinAgeUnit, or null when MinAge is not set.
+        /// </summary>
         public DateTime? GetMinAgeDate()
         {
-            return null;
+            return GetAgeDate(MinAge, MinAgeUnit);
         }
 
+        /// <summary>
+        /// The current time less MaxAge in MaxAgeUnit, or null when MaxAge is not set.
+        /// </summary>
         public DateTime? GetMaxAgeDate()
         {
-            return null;
+            return GetAgeDate(MaxAge, MaxAgeUnit);
+        }
+
+        private static DateTime? GetAgeDate(int? age, AgeUnit unit)
+        {
+            if (age == null) return null;
+
+            DateTime currentDate = DateTime.Now;
+
+            if (unit == AgeUnit.Minutes) currentDate = currentDate.AddMinutes((double)(age.Value) * -1);
+            else if (unit == AgeUnit.Hours) currentDate = currentDate.AddHours((double)(age.Value) * -1);
+            else if (unit == AgeUnit.Days) currentDate = currentDate.AddDays((double)(age.Value) * -1);
+            else if (unit == AgeUnit.Seconds) currentDate = currentDate.AddSeconds((double)(age.Value) * -1);
+
+            return currentDate;
         }
 
         public int? MaxAge { get; set; } = null;

@@ -69,6 +69,17 @@ namespace Belveza.Azure.Graph.Tests
         }
 
         [Fact]
+        public void SettingsComputeAgeDates()
+        {
+            GraphMailProcessorSettings settings = new GraphMailProcessorSettings() { MinAge = 2 };
+
+            Assert.InRange(settings.GetMinAgeDate().Value, DateTime.Now.AddHours(-2).AddSeconds(-5), DateTime.Now.AddHours(-2));
+            Assert.Null(settings.GetMaxAgeDate());
+            settings.MaxAge = 30;
+            Assert.InRange(settings.GetMaxAgeDate().Value, DateTime.Now.AddSeconds(-35), DateTime.Now.AddSeconds(-30));
+        }
+
+        [Fact]
         public void MailFolderMatchesWellKnownNamesAndPatterns()
         {
             Assert.Equal(WellKnownMailFolders.MsgFolderRoot, new GraphMailFolder() { Name = "MsgFolderRoot" }.GetWellKnownFolder());

@@ -234,7 +234,7 @@ namespace Belveza.Azure.Graph.Stubs
             JsonObject view = msg.DeepClone().AsObject();
             view.Remove("attachments");
             view.Remove("singleValueExtendedProperties");
-            view["hasAttachments"] = (msg["attachments"]?.AsArray() ?? new JsonArray()).Any(i => (Boolean?)i["isInline"] != true);
+            view["hasAttachments"] = HasAttachments(msg);
 
             Match m = Regex.Match(expand ?? "", @"^singleValueExtendedProperties(\(\$filter=id eq '([^']*)'\))?$", RegexOptions.IgnoreCase);
             if (m.Success)
@@ -244,6 +244,14 @@ namespace Belveza.Azure.Graph.Stubs
             }
 
             return view;
+        }
+
+        /// <summary>
+        /// True when the message has an attachment that is not inline.
+        /// </summary>
+        private static Boolean HasAttachments(JsonNode msg)
+        {
+            return (msg["attachments"]?.AsArray() ?? new JsonArray()).Any(i => (Boolean?)i["isInline"] != true);
         }
 
         private static JsonArray AttachmentViews(JsonNode msg)
@@ -319,7 +327,7 @@ namespace Belveza.Azure.Graph.Stubs
             }
 
             m = Regex.Match(clause, @"^hasAttachments eq (true|false)$", RegexOptions.IgnoreCase);
-            if (m.Success) return ((Boolean)MessageView(msg, null)["hasAttachments"]) == (m.Groups[1].Value.ToLower() == "true");
+            if (m.Success) return HasAttachments(msg) == (m.Groups[1].Value.ToLower() == "true");
 
             throw new StandInException(400, "BadRequest", "Unsupported filter clause: " + clause);
         }

@@ -309,7 +309,7 @@ namespace Belveza.Azure.Graph
                         String exportFile = Path.Combine(psettings.ExportDir, baseFileName + ".eml");
                         Console.WriteLine("\tExporting content to file " + exportFile + "...");
 
-                        using (FileStream fs = File.OpenWrite(exportFile))
+                        using (FileStream fs = File.Create(exportFile))
                         {
                             content.CopyTo(fs);
                         }
@@ -389,8 +389,8 @@ namespace Belveza.Azure.Graph
             }
 
             // MinAge keeps messages received at or before now minus MinAge. Example: MinAge 2 with
-            // Hours at 10:00 gives receivedDateTime le 08:00. Any other AgeUnit leaves the cutoff
-            // at the current time.
+            // Hours at 10:00 UTC gives receivedDateTime le 08:00Z. Any other AgeUnit leaves the
+            // cutoff at the current time.
             if (psettings.MinAge != null)
             {
                 String dvalString = StringUtils.DateToGraph(psettings.GetMinAgeDate());

@@ -98,11 +98,10 @@ namespace Belveza.Azure.Graph
         /// <returns>String representation of the date</returns>
         public static string DateToGraph(DateTime? dat = null)
         {
-            // With no argument the current local time is used.
+            // With no argument the current time is used. Local and unspecified values are
+            // converted to UTC, which the trailing Z names.
             if (!dat.HasValue) dat = DateTime.Now;
-            // The value is written as given, with no time zone conversion; the trailing Z is
-            // literal text in the format.
-            return dat.Value.ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'");
+            return dat.Value.ToUniversalTime().ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'");
         }
 
     }

@@ -1,6 +1,7 @@
 /*
  * Tests of the rules the library's parts rest on: filters, settings, app configurations, the
- * helper registry, permission lookups, app documentation and the computed model properties.
+ * helper registry, permission lookups, app documentation and the computed model properties, run in
+ * a zone away from UTC.
  */
 using Belveza.Azure.Common;
 using Belveza.Azure.Graph;
@@ -12,6 +13,19 @@ using Xunit;
 
 namespace Belveza.Azure.Graph.Tests
 {
+    /// <summary>
+    /// Runs the tests in a zone away from UTC, so local and UTC times differ.
+    /// </summary>
+    internal static class TestZone
+    {
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Set()
+        {
+            Environment.SetEnvironmentVariable("TZ", "Europe/Berlin");
+            TimeZoneInfo.ClearCachedData();
+        }
+    }
+
     public class LibraryTests
     {
         [Fact]
@@ -36,7 +50,7 @@ namespace Belveza.Azure.Graph.Tests
             Assert.False(StringUtils.MatchRegex("ABC", "xabcx", false));
             Assert.False(StringUtils.MatchRegex("(", "("));
 
-            Assert.Equal("2026-03-04T05:06:07.089Z", StringUtils.DateToGraph(new DateTime(2026, 3, 4, 5, 6, 7, 89)));
+            Assert.Equal("2026-03-04T05:06:07.089Z", StringUtils.DateToGraph(new DateTime(2026, 3, 4, 5, 6, 7, 89, DateTimeKind.Utc).ToLocalTime()));
         }
 
         [Fact]

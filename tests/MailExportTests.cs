@@ -28,9 +28,14 @@ namespace Belveza.Azure.Graph.Tests
                 Assert.Equal("tag-3", run.Tag("u1", "m3"));
                 Assert.Null(run.Tag("u2", "m5"));
 
+                String m1Content = File.ReadAllText(Path.Combine(run.ExportDir, "m1.eml"));
                 Directory.Delete(run.ExportDir, true);
                 Assert.Equal(1, run.Process(settings));
                 Assert.Empty(run.ExportedFiles());
+
+                File.WriteAllText(Path.Combine(run.ExportDir, "m1.eml"), new String('#', 5000));
+                run.Process(run.Settings(MailHandleEnum.MessageContent | MailHandleEnum.ReExport, "inbox"));
+                Assert.Equal(m1Content, File.ReadAllText(Path.Combine(run.ExportDir, "m1.eml")));
             }
         }
 

@@ -119,7 +119,7 @@ namespace Belveza.Azure.Graph
         /// <summary>
         /// Export metadata
         /// </summary>
-        Metadata = 4 | 8,
+        Metadata = Json | Xml,
     }
 
     /// <summary>

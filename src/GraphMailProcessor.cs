@@ -44,7 +44,7 @@ namespace Belveza.Azure.Graph
             {
                 // With no directory given, falls back to the MailProcessor directory from
                 // GraphDefaults.
-                configDir = GraphDefaults.GetConfigDir("MailProcessor");
+                configDir = GraphDefaults.GetConfigDir(GraphDefaults.MAILPROCESSOR_APPLICATION);
             }
 
             if (!String.IsNullOrEmpty(configDir))

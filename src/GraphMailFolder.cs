@@ -32,7 +32,7 @@ namespace Belveza.Azure.Graph
 
             if (Enum.TryParse(Name, out wkf))
             {
-                return (WellKnownMailFolders)wkf;
+                return wkf;
             }
 
             return null;

@@ -34,10 +34,10 @@ namespace Belveza.Azure.Graph
 
             DateTime currentDate = DateTime.Now;
 
-            if (unit == AgeUnit.Minutes) currentDate = currentDate.AddMinutes((double)(age.Value) * -1);
-            else if (unit == AgeUnit.Hours) currentDate = currentDate.AddHours((double)(age.Value) * -1);
-            else if (unit == AgeUnit.Days) currentDate = currentDate.AddDays((double)(age.Value) * -1);
-            else if (unit == AgeUnit.Seconds) currentDate = currentDate.AddSeconds((double)(age.Value) * -1);
+            if (unit == AgeUnit.Minutes) currentDate = currentDate.AddMinutes(age.Value * -1);
+            else if (unit == AgeUnit.Hours) currentDate = currentDate.AddHours(age.Value * -1);
+            else if (unit == AgeUnit.Days) currentDate = currentDate.AddDays(age.Value * -1);
+            else if (unit == AgeUnit.Seconds) currentDate = currentDate.AddSeconds(age.Value * -1);
 
             return currentDate;
         }

@@ -126,8 +126,7 @@ namespace Belveza.Azure.Graph
                 buffer.AppendLine("");
             }
 
-            string result = buffer.ToString();
-            return result;
+            return buffer.ToString();
         }
 
         public override string ToString()

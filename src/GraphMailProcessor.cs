@@ -193,10 +193,8 @@ namespace Belveza.Azure.Graph
         /// </summary>
         protected virtual async Task ProcessMailMessage(GraphHelper graphHelper, Message msg, GraphMailProcessorSettings psettings, String userId, Boolean tagValueAsFileName, Boolean hasExportDir, Boolean attachmentExport, Boolean xmlExport, Boolean jsonExport, Boolean contentExport, LegacyExtendedProperty lep, Boolean inlineAttachments)
         {
-            String? subject = msg.Subject;
-            DateTimeOffset? dt = msg.ReceivedDateTime;
-            Console.WriteLine("Processing message " + subject + " [" + msg.Id + "] ...");
-            Console.WriteLine("\t" + dt);
+            Console.WriteLine("Processing message " + msg.Subject + " [" + msg.Id + "] ...");
+            Console.WriteLine("\t" + msg.ReceivedDateTime);
 
             GraphMailItem mi = new GraphMailItem();
             mi.JsonData = JsonConvert.SerializeObject(msg, Newtonsoft.Json.Formatting.Indented);
@@ -240,7 +238,6 @@ namespace Belveza.Azure.Graph
                 if (jsonExport) File.WriteAllText(jsonFile, mi.JsonData, Encoding.UTF8);
             }
 
-            String messageId = msg.Id;
             Boolean? hasAttachments = msg.HasAttachments;
 
             // A null HasAttachments is treated as possibly having attachments, so the list is
@@ -289,9 +286,6 @@ namespace Belveza.Azure.Graph
                         // three-digit index keeps attachments with the same name apart.
                         String attFileName = Path.Combine(psettings.ExportDir, baseFileName + "_" + attIndex.ToString("000") + "_" + attName + attExt);
                         File.WriteAllBytes(attFileName, att.ContentBytes);
-                    }
-                    else
-                    { 
                     }
 
                     attIndex++;
@@ -428,7 +422,6 @@ namespace Belveza.Azure.Graph
                         if (parentFolder == null) parentFolder = graphHelper.GetClient().Users[userId].MailFolders[parts[i]].GetAsync().Result;
                         else
                         {
-                            String parentId = parentFolder.Id;
                             List<MailFolder> allFolders = graphHelper.GetMailFolders(userId, parentFolder).Result;
                             parentFolder = allFolders.FirstOrDefault(f => String.Compare(f.DisplayName, parts[i], true) == 0);
                             if (parentFolder == null) break;

@@ -44,18 +44,14 @@ namespace Belveza.Azure.Graph
 
         public string AsNullFilter()
         {
-            string id = GetGraphId();
             // Filter clause that matches items whose property with this id has a null value.
-            string filter = $"singleValueExtendedProperties/any(ep: ep/id eq '{id}' and ep/value eq null)";
-            return filter;
+            return $"singleValueExtendedProperties/any(ep: ep/id eq '{GetGraphId()}' and ep/value eq null)";
         }
 
         public string AsNotNullFilter()
         {
-            string id = GetGraphId();
             // Same clause with ne, matching items where the property has a value.
-            string filter = $"singleValueExtendedProperties/any(ep: ep/id eq '{id}' and ep/value ne null)";
-            return filter;
+            return $"singleValueExtendedProperties/any(ep: ep/id eq '{GetGraphId()}' and ep/value ne null)";
         }
 
         /// <summary>

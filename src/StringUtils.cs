@@ -32,8 +32,7 @@ namespace Belveza.Azure.Graph
                 if (filterList.Count == 1)
                 {
                     // A single clause is returned unchanged, without added parentheses.
-                    string singleFilter = filterList[0];
-                    return singleFilter;
+                    return filterList[0];
                 }
                 else
                 {
